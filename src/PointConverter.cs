@@ -1,0 +1,61 @@
+using OSGeo.MapGuide;
+
+namespace Civil3DSample
+{
+    /// <summary>
+    /// Helper class to do point conversions between projected coords to lat long
+    /// </summary>
+    class PointConverter
+    {
+        /// <summary>
+        /// Converts a point from lat long to projected coordinates
+        /// </summary>
+        /// <param name="point_LL84">Point in LL84 format</param>
+        /// <returns>Converted Point from Lat Long to projected coordinates</returns>
+        public static Autodesk.AutoCAD.Geometry.Point2d ConvertPointCoordinate(Autodesk.AutoCAD.Geometry.Point2d point_LL84)
+        {
+            MgCoordinate point_zone = null;
+
+            // transform CS
+            point_zone = CSTransform.Transform(point_LL84.X, point_LL84.Y);
+
+            return new Autodesk.AutoCAD.Geometry.Point2d(point_zone.X, point_zone.Y);
+        }
+
+        /// <summary>
+        /// Built once from the drawing that is active on first use and reused afterwards, even
+        /// after switching to a drawing with another coordinate system.
+        /// </summary>
+        private static MgCoordinateSystemTransform _cstransform = null;
+        
+        /// <summary>
+        /// Gets the Transform to use for coordinate conversions
+        /// </summary>
+        private static MgCoordinateSystemTransform CSTransform
+        {
+            get
+            {
+                if (_cstransform != null)
+                    return _cstransform;
+
+                // Get drawing coordinate info
+                Autodesk.Civil.ApplicationServices.CivilDocument civ3Ddoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
+
+                // Get Drawing CS
+                string drawingCSCode = civ3Ddoc.Settings.DrawingSettings.UnitZoneSettings.CoordinateSystemCode;
+
+                // Set transform
+                MgCoordinateSystemFactory cs_factory = new MgCoordinateSystemFactory();
+                // Fails when the drawing has no coordinate system code set, so the drawing must be
+                // assigned one before import.
+                MgCoordinateSystem drawing_cs = cs_factory.CreateFromCode(drawingCSCode);
+                MgCoordinateSystem LL84_cs = cs_factory.Create("LL84");
+                // Maps LL84 longitude/latitude into the drawing's coordinate system, the direction
+                // ConvertPointCoordinate relies on.
+                _cstransform = cs_factory.GetTransform(LL84_cs, drawing_cs);
+
+                return _cstransform;
+            }
+        }
+    }
+}
