@@ -50,7 +50,7 @@ namespace Civil3DSample
         }
 
         /// <summary>
-        /// These caches are set at most once per session and are not cleared afterwards, so changes
+        /// These caches are kept once loaded and are not cleared afterwards, so changes
         /// made on the service after they load are not seen until the session restarts.
         /// </summary>
         static Autodesk.Adn.OAuthentication.OAuthService _oauth = null;
@@ -62,14 +62,16 @@ namespace Civil3DSample
         [CommandMethod("importIW360Alignment")]
         public static void CmdImportIW360Alignment()
         {
-            // Authentication runs only on the first call; if it fails, _oauth stays assigned, so
-            // later calls skip sign-in and go on with that service object.
+            // Authentication runs until it succeeds; a failed sign-in is asked again on the next call.
             if (_oauth == null)
             {
                 _oauth = new Autodesk.Adn.OAuthentication.OAuthService(IW360Constants.CONSUMER_KEY, IW360Constants.CONSUMER_SECRET, IW360Constants.BASE_OAUTH_URL);
                 bool isAuthenticated = _oauth.StartOAuth();
                 if (!isAuthenticated)
+                {
+                    _oauth = null;
                     return;
+                }
             }
             if (_iw360 == null)
                 _iw360 = new InfraworksRestService(_oauth);

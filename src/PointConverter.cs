@@ -23,10 +23,10 @@ namespace Civil3DSample
         }
 
         /// <summary>
-        /// Built once from the drawing that is active on first use and reused afterwards, even
-        /// after switching to a drawing with another coordinate system.
+        /// Built from the active drawing's coordinate system and reused while that code stays the same.
         /// </summary>
         private static MgCoordinateSystemTransform _cstransform = null;
+        private static string _cstransformCode = null;
         
         /// <summary>
         /// Gets the Transform to use for coordinate conversions
@@ -35,24 +35,25 @@ namespace Civil3DSample
         {
             get
             {
-                if (_cstransform != null)
-                    return _cstransform;
-
                 // Get drawing coordinate info
                 Autodesk.Civil.ApplicationServices.CivilDocument civ3Ddoc = Autodesk.Civil.ApplicationServices.CivilApplication.ActiveDocument;
 
                 // Get Drawing CS
                 string drawingCSCode = civ3Ddoc.Settings.DrawingSettings.UnitZoneSettings.CoordinateSystemCode;
 
+                if (_cstransform != null && _cstransformCode == drawingCSCode)
+                    return _cstransform;
+
                 // Set transform
                 MgCoordinateSystemFactory cs_factory = new MgCoordinateSystemFactory();
                 // Fails when the drawing has no coordinate system code set, so the drawing must be
                 // assigned one before import.
                 MgCoordinateSystem drawing_cs = cs_factory.CreateFromCode(drawingCSCode);
-                MgCoordinateSystem LL84_cs = cs_factory.Create("LL84");
+                MgCoordinateSystem LL84_cs = cs_factory.CreateFromCode("LL84");
                 // Maps LL84 longitude/latitude into the drawing's coordinate system, the direction
                 // ConvertPointCoordinate relies on.
                 _cstransform = cs_factory.GetTransform(LL84_cs, drawing_cs);
+                _cstransformCode = drawingCSCode;
 
                 return _cstransform;
             }

@@ -28,8 +28,6 @@ namespace OSGeo.MapGuide
 
     public class MgCoordinateSystemFactory
     {
-        public MgCoordinateSystem Create(string code) => CreateFromCode(code);
-
         public MgCoordinateSystem CreateFromCode(string code)
         {
             if (code == "LL84")

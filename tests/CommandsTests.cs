@@ -6,8 +6,7 @@ using Civil3DSample;
 using Xunit;
 using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
 
-// Commands and PointConverter keep state in static fields, so every job test stays in this one class
-// and all of them share the sample drawing's coordinate system and the sample service data.
+// Commands and PointConverter keep state in static fields, so every job test stays in this one class.
 public class CommandsTests
 {
     static readonly string Root = Path.Combine(AppContext.BaseDirectory, "../../../..");
@@ -64,7 +63,9 @@ public class CommandsTests
     public void ImportReportsExistingAlignmentAndModelWithoutRoads()
     {
         Database drawing = Drawing();
+        drawing.CoordinateSystemCode = "UTM84-10S";
         Run(drawing, Commands.CmdImportIW360Alignment, "1\n1\n");
+        Assert.Equal(14982950.4, drawing.Objects.OfType<Alignment>().Single().Vertices[0].Y, 1);
         string again = Run(drawing, Commands.CmdImportIW360Alignment, "1\n1\n");
         Assert.Contains("Could not create River Road: ", again);
         Assert.Single(drawing.Objects.OfType<Alignment>());
