@@ -14,10 +14,8 @@ namespace Civil3DSample
         /// <returns>Converted Point from Lat Long to projected coordinates</returns>
         public static Autodesk.AutoCAD.Geometry.Point2d ConvertPointCoordinate(Autodesk.AutoCAD.Geometry.Point2d point_LL84)
         {
-            MgCoordinate point_zone = null;
-
             // transform CS
-            point_zone = CSTransform.Transform(point_LL84.X, point_LL84.Y);
+            MgCoordinate point_zone = CSTransform.Transform(point_LL84.X, point_LL84.Y);
 
             return new Autodesk.AutoCAD.Geometry.Point2d(point_zone.X, point_zone.Y);
         }
