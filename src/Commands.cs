@@ -122,8 +122,8 @@ namespace Civil3DSample
                 {
                     // int.Parse throws on an id that is not a whole number, which ends the
                     // command.
-                    int guid = int.Parse(item.id);
-                    Road r = _iw360.GetModelItem<Road>(_modelId, "roads", "roads", guid);
+                    int itemId = int.Parse(item.id);
+                    Road r = _iw360.GetModelItem<Road>(_modelId, "roads", "roads", itemId);
 
                     // Roads without a name are skipped, since the name becomes the alignment name.
                     if (string.IsNullOrWhiteSpace(r.name))
